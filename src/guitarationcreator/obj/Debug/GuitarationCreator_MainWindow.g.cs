@@ -235,19 +235,19 @@ namespace GuitarationCreator {
                                 if (i == 0) {
                                     int tmpint = GLOBAL.BarDistance / GLOBAL.SmallBarDis * (j + 1);
                                     if ((j + 1) % (GLOBAL.SmallBarDis / 4) == 0) {
-                                        GLOBAL.SmallBar[i][j] = DrawLine(0, tmpint, 300, tmpint, 0.5, AlignmentX.Right);
+                                        GLOBAL.SmallBar[i][j] = DrawLine(0, tmpint, 300, tmpint, 0.5, 2);
                                     }
                                     else {
-                                        GLOBAL.SmallBar[i][j] = DrawLine(0, tmpint, 300, tmpint, 0.15, AlignmentX.Right);
+                                        GLOBAL.SmallBar[i][j] = DrawLine(0, tmpint, 300, tmpint, 0.15, 2);
                                     }
                                 }
                                 else {
                                     int tmpint = GLOBAL.LinePos[i - 1].Pos + GLOBAL.BarDistance / GLOBAL.SmallBarDis * (j + 1);
                                     if ((j + 1) % (GLOBAL.SmallBarDis / 4) == 0) {
-                                        GLOBAL.SmallBar[i][j] = DrawLine(0, tmpint, 300, tmpint, 0.5, AlignmentX.Right);
+                                        GLOBAL.SmallBar[i][j] = DrawLine(0, tmpint, 300, tmpint, 0.5, 2);
                                     }
                                     else {
-                                        GLOBAL.SmallBar[i][j] = DrawLine(0, tmpint, 300, tmpint, 0.15, AlignmentX.Right);
+                                        GLOBAL.SmallBar[i][j] = DrawLine(0, tmpint, 300, tmpint, 0.15, 2);
                                     }
                                 }
                             }
@@ -268,12 +268,12 @@ namespace GuitarationCreator {
 
                             
                             if (i == 0) {
-                                GLOBAL.LineLabel[i] = DrawText(100, GLOBAL.LinePos[0].Pos / 2 - 40, strnub, 60, 0.05, Brushes.White, AlignmentX.Center);
+                                GLOBAL.LineLabel[i] = DrawText(100, GLOBAL.LinePos[0].Pos / 2 - 40, strnub, 60, 0.05, Brushes.White, 1);
                             }
                             else {
-                                GLOBAL.LineLabel[i] = DrawText(100, GLOBAL.LinePos[i - 1].Pos + (GLOBAL.LinePos[i].Pos - GLOBAL.LinePos[i - 1].Pos) / 2 - 40, strnub, 60, 0.05, Brushes.White, AlignmentX.Center);
+                                GLOBAL.LineLabel[i] = DrawText(100, GLOBAL.LinePos[i - 1].Pos + (GLOBAL.LinePos[i].Pos - GLOBAL.LinePos[i - 1].Pos) / 2 - 40, strnub, 60, 0.05, Brushes.White, 1);
                             }
-                            GLOBAL.Bar[i] = DrawLine(0, GLOBAL.LinePos[i].Pos, 300, GLOBAL.LinePos[i].Pos, 2, AlignmentX.Right);
+                            GLOBAL.Bar[i] = DrawLine(0, GLOBAL.LinePos[i].Pos, 300, GLOBAL.LinePos[i].Pos, 2, 2);
                         }
 
                         //情報のクリア
@@ -471,19 +471,19 @@ namespace GuitarationCreator {
                             if (i == 0) {
                                 int tmpint = GLOBAL.BarDistance / GLOBAL.SmallBarDis * (j + 1);
                                 if ((j + 1) % (GLOBAL.SmallBarDis / 4) == 0) {
-                                    GLOBAL.SmallBar[i][j] = DrawLine(0, tmpint, 300, tmpint, 0.5, AlignmentX.Right);
+                                    GLOBAL.SmallBar[i][j] = DrawLine(0, tmpint, 300, tmpint, 0.5, 2);
                                 }
                                 else {
-                                    GLOBAL.SmallBar[i][j] = DrawLine(0, tmpint, 300, tmpint, 0.15, AlignmentX.Right);
+                                    GLOBAL.SmallBar[i][j] = DrawLine(0, tmpint, 300, tmpint, 0.15, 2);
                                 }
                             }
                             else {
                                 int tmpint = GLOBAL.LinePos[i - 1].Pos + GLOBAL.BarDistance / GLOBAL.SmallBarDis * (j + 1);
                                 if ((j + 1) % (GLOBAL.SmallBarDis / 4) == 0) {
-                                    GLOBAL.SmallBar[i][j] = DrawLine(0, tmpint, 300, tmpint, 0.5, AlignmentX.Right);
+                                    GLOBAL.SmallBar[i][j] = DrawLine(0, tmpint, 300, tmpint, 0.5, 2);
                                 }
                                 else {
-                                    GLOBAL.SmallBar[i][j] = DrawLine(0, tmpint, 300, tmpint, 0.15, AlignmentX.Right);
+                                    GLOBAL.SmallBar[i][j] = DrawLine(0, tmpint, 300, tmpint, 0.15, 2);
                                 }
                             }
                         }
@@ -504,12 +504,12 @@ namespace GuitarationCreator {
                         
 
                         if (i == 0) {
-                            GLOBAL.LineLabel[i] = DrawText(100, GLOBAL.LinePos[0].Pos / 2 - 40, strnub, 60, 0.05, Brushes.White, AlignmentX.Center);
+                            GLOBAL.LineLabel[i] = DrawText(100, GLOBAL.LinePos[0].Pos / 2 - 40, strnub, 60, 0.05, Brushes.White, 1);
                         }
                         else {
-                            GLOBAL.LineLabel[i] = DrawText(100, GLOBAL.LinePos[i - 1].Pos + (GLOBAL.LinePos[i].Pos - GLOBAL.LinePos[i - 1].Pos) / 2 - 40, strnub, 60, 0.05, Brushes.White, AlignmentX.Center);
+                            GLOBAL.LineLabel[i] = DrawText(100, GLOBAL.LinePos[i - 1].Pos + (GLOBAL.LinePos[i].Pos - GLOBAL.LinePos[i - 1].Pos) / 2 - 40, strnub, 60, 0.05, Brushes.White, 1);
                         }
-                        GLOBAL.Bar[i] = DrawLine(0, GLOBAL.LinePos[i].Pos, 300, GLOBAL.LinePos[i].Pos, 2, AlignmentX.Right);
+                        GLOBAL.Bar[i] = DrawLine(0, GLOBAL.LinePos[i].Pos, 300, GLOBAL.LinePos[i].Pos, 2, 2);
                     }
 
                     int cepSR = 0;
@@ -535,7 +535,7 @@ namespace GuitarationCreator {
                             GLOBAL.noteInfo[i][j].w2Index = -1;
                             GLOBAL.noteInfo[i][j].w3Index = -1;
                             if (GetNote(GLOBAL.noteInfo[i][j].note, 0) == 1) {
-                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(0, xypos, 30 - 1, xypos + GLOBAL.NoteHeight, Brushes.Gray, AlignmentX.Center);
+                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(0, xypos, 30 - 1, xypos + GLOBAL.NoteHeight, Brushes.Gray, 1);
                                 GLOBAL.note[GLOBAL.noteRectIndex].ToolTip = GLOBAL.noteInfo[i][j].bpm.ToString();
                                 GLOBAL.noteInfo[i][j].bpmIndex = GLOBAL.noteRectIndex;
                                 GLOBAL.note[GLOBAL.noteRectIndex].StrokeThickness = 0.5;
@@ -546,7 +546,7 @@ namespace GuitarationCreator {
                                 GLOBAL.noteRectIndex++;
                             }
                             if (GetNote(GLOBAL.noteInfo[i][j].note, 1) == 1) {
-                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(30, xypos, 60 - 1, xypos + GLOBAL.NoteHeight, Brushes.Red, AlignmentX.Center);
+                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(30, xypos, 60 - 1, xypos + GLOBAL.NoteHeight, Brushes.Red, 1);
                                 GLOBAL.noteInfo[i][j].rIndex = GLOBAL.noteRectIndex;
                                 GLOBAL.note[GLOBAL.noteRectIndex].StrokeThickness = 0.5;
                                 GLOBAL.note[GLOBAL.noteRectIndex].Stroke = System.Windows.Media.Brushes.Black;
@@ -560,7 +560,7 @@ namespace GuitarationCreator {
                                 GLOBAL.noteRectIndex++;
                             }
                             if (GetNote(GLOBAL.noteInfo[i][j].note, 2) == 1) {
-                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(60, xypos, 90 - 1, xypos + GLOBAL.NoteHeight, Brushes.Green, AlignmentX.Center);
+                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(60, xypos, 90 - 1, xypos + GLOBAL.NoteHeight, Brushes.Green, 1);
                                 GLOBAL.noteInfo[i][j].gIndex = GLOBAL.noteRectIndex;
                                 GLOBAL.note[GLOBAL.noteRectIndex].StrokeThickness = 0.5;
                                 GLOBAL.note[GLOBAL.noteRectIndex].Stroke = System.Windows.Media.Brushes.Black;
@@ -573,7 +573,7 @@ namespace GuitarationCreator {
                                 GLOBAL.noteRectIndex++;
                             }
                             if (GetNote(GLOBAL.noteInfo[i][j].note, 3) == 1) {
-                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(90, xypos, 120 - 1, xypos + GLOBAL.NoteHeight, Brushes.Blue, AlignmentX.Center);
+                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(90, xypos, 120 - 1, xypos + GLOBAL.NoteHeight, Brushes.Blue, 1);
                                 GLOBAL.noteInfo[i][j].bIndex = GLOBAL.noteRectIndex;
                                 GLOBAL.note[GLOBAL.noteRectIndex].StrokeThickness = 0.5;
                                 GLOBAL.note[GLOBAL.noteRectIndex].Stroke = System.Windows.Media.Brushes.Black;
@@ -586,7 +586,7 @@ namespace GuitarationCreator {
                                 GLOBAL.noteRectIndex++;
                             }
                             if (GetNote(GLOBAL.noteInfo[i][j].note, 4) == 1) {
-                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(120, xypos, 150 - 1, xypos + GLOBAL.NoteHeight, Brushes.Yellow, AlignmentX.Center);
+                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(120, xypos, 150 - 1, xypos + GLOBAL.NoteHeight, Brushes.Yellow, 1);
                                 GLOBAL.noteInfo[i][j].yIndex = GLOBAL.noteRectIndex;
                                 GLOBAL.note[GLOBAL.noteRectIndex].StrokeThickness = 0.5;
                                 GLOBAL.note[GLOBAL.noteRectIndex].Stroke = System.Windows.Media.Brushes.Black;
@@ -599,7 +599,7 @@ namespace GuitarationCreator {
                                 GLOBAL.noteRectIndex++;
                             }
                             if (GetNote(GLOBAL.noteInfo[i][j].note, 5) == 1) {
-                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(150, xypos, 180 - 1, xypos + GLOBAL.NoteHeight, Brushes.Pink, AlignmentX.Center);
+                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(150, xypos, 180 - 1, xypos + GLOBAL.NoteHeight, Brushes.Pink, 1);
                                 GLOBAL.noteInfo[i][j].pIndex = GLOBAL.noteRectIndex;
                                 GLOBAL.note[GLOBAL.noteRectIndex].StrokeThickness = 0.5;
                                 GLOBAL.note[GLOBAL.noteRectIndex].Stroke = System.Windows.Media.Brushes.Black;
@@ -612,7 +612,7 @@ namespace GuitarationCreator {
                                 GLOBAL.noteRectIndex++;
                             }
                             if (GetNote(GLOBAL.noteInfo[i][j].note, 6) == 1) {
-                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(33, xypos, 177, xypos + GLOBAL.NoteHeight, Brushes.Purple, AlignmentX.Center);
+                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(33, xypos, 177, xypos + GLOBAL.NoteHeight, Brushes.Purple, 1);
                                 GLOBAL.noteInfo[i][j].opIndex = GLOBAL.noteRectIndex;
                                 GLOBAL.note[GLOBAL.noteRectIndex].StrokeThickness = 0.5;
                                 GLOBAL.note[GLOBAL.noteRectIndex].Stroke = System.Windows.Media.Brushes.Black;
@@ -626,7 +626,7 @@ namespace GuitarationCreator {
                             }
 
                             if (GetNote(GLOBAL.noteInfo[i][j].note, 7) == 1) {
-                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(210, xypos, 240 - 1, xypos + GLOBAL.NoteHeight, Brushes.LightGreen, AlignmentX.Center);
+                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(210, xypos, 240 - 1, xypos + GLOBAL.NoteHeight, Brushes.LightGreen, 1);
                                 GLOBAL.noteInfo[i][j].w1Index = GLOBAL.noteRectIndex;
                                 GLOBAL.note[GLOBAL.noteRectIndex].StrokeThickness = 0.5;
                                 GLOBAL.note[GLOBAL.noteRectIndex].Stroke = System.Windows.Media.Brushes.Black;
@@ -637,7 +637,7 @@ namespace GuitarationCreator {
                             }
 
                             if (GetNote(GLOBAL.noteInfo[i][j].note, 8) == 1) {
-                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(240, xypos, 270 - 1, xypos + GLOBAL.NoteHeight, Brushes.LightSalmon, AlignmentX.Center);
+                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(240, xypos, 270 - 1, xypos + GLOBAL.NoteHeight, Brushes.LightSalmon, 1);
                                 GLOBAL.noteInfo[i][j].w2Index = GLOBAL.noteRectIndex;
                                 GLOBAL.note[GLOBAL.noteRectIndex].StrokeThickness = 0.5;
                                 GLOBAL.note[GLOBAL.noteRectIndex].Stroke = System.Windows.Media.Brushes.Black;
@@ -648,7 +648,7 @@ namespace GuitarationCreator {
                             }
 
                             if (GetNote(GLOBAL.noteInfo[i][j].note, 9) == 1) {
-                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(270, xypos, 300 - 1.0, xypos + GLOBAL.NoteHeight, Brushes.LightBlue, AlignmentX.Center);
+                                GLOBAL.note[GLOBAL.noteRectIndex] = DrawRectangle(270, xypos, 300 - 1.0, xypos + GLOBAL.NoteHeight, Brushes.LightBlue, 1);
                                 GLOBAL.noteInfo[i][j].w3Index = GLOBAL.noteRectIndex;
                                 GLOBAL.note[GLOBAL.noteRectIndex].StrokeThickness = 0.5;
                                 GLOBAL.note[GLOBAL.noteRectIndex].Stroke = System.Windows.Media.Brushes.Black;
