@@ -124,7 +124,7 @@ namespace GuitarationCreator
                         while ((readLine = readFile.ReadLine()) != null)
                         {
                             /* LineMultiRate */
-                            string[] readData = readLine.Split('=');
+                            string[] readData = readLine.Split(new char[] { '=' }, 2);
                             if (readData[0].CompareTo("LineMultiRate") == 0)
                             {
                                 GLOBAL.LineMultiRate = double.Parse(readData[1]);
@@ -394,6 +394,7 @@ namespace GuitarationCreator
                         {
                             int barPos = GLOBAL.noteInfo[lineCounter][noteCounter].pos * GLOBAL.BarDistance / 192 + zeroBarY;
                             int longLength = GLOBAL.noteInfo[lineCounter][noteCounter].LongLength;
+                            GLOBAL.noteInfo[lineCounter][noteCounter].bpmIndex = -1; /* インデックスのリセット */
                             GLOBAL.noteInfo[lineCounter][noteCounter].rIndex = -1;   /* インデックスのリセット */
                             GLOBAL.noteInfo[lineCounter][noteCounter].gIndex = -1;   /* インデックスのリセット */
                             GLOBAL.noteInfo[lineCounter][noteCounter].bIndex = -1;   /* インデックスのリセット */
@@ -569,7 +570,7 @@ namespace GuitarationCreator
                                 if (loadNoteNum == GLOBAL.MaxnoteRectIndex / 10000)
                                 {
                                     loadNoteNum++;
-                                    Array.Resize(ref GLOBAL.note, (GLOBAL.MaxnoteRectIndex / 10000 + 1) * 10000);
+                                    Array.Resize(ref GLOBAL.note, (GLOBAL.MaxnoteRectIndex / 10000 + 2) * 10000);
                                 }
                             }
                         }

@@ -127,7 +127,7 @@ namespace GuitarationCreator {
 
                     using (System.IO.StreamReader sr = new System.IO.StreamReader(FilePath, System.Text.Encoding.GetEncoding("Shift_JIS"))) {
                         while ((line = sr.ReadLine()) != null) {
-                            String[] temp = line.Split(':');
+                            String[] temp = line.Split(new char[] { ':' }, 2);
                             if (temp[0].CompareTo("") != 0 && temp[0].Substring(0, 1).CompareTo("#") == 0) {
                                 temp[0] = temp[0].Replace("#", "");
                                 if (temp.Length == 2) {
@@ -191,13 +191,13 @@ namespace GuitarationCreator {
                                         tmpb = (tmpchara[0] - '0') * 36;
                                     }
                                     else {
-                                        tmpb = (tmpchara[0] - 'A') * 36;
+                                        tmpb = (tmpchara[0] - 'A' + 10) * 36;
                                     }
                                     if (tmpchara[1] <= '9' && tmpchara[1] >= '0') {
                                         tmpb += tmpchara[1] - '0';
                                     }
                                     else {
-                                        tmpb += tmpchara[1] - 'A';
+                                        tmpb += tmpchara[1] - 'A' + 10;
                                     }
                                     if (tmpb < 1300) {
                                         listBpm[tmpb] = (int)(Double.Parse(temp[1]) + 0.5);
@@ -209,6 +209,7 @@ namespace GuitarationCreator {
 
                     if (Lv.Text == "") {
                         System.Windows.MessageBox.Show("そのパートに譜面がありません");
+                        GLOBAL.MaxLineNum = 8;
                         GLOBAL.LinePos[0].Pos = GLOBAL.BarDistance * GLOBAL.LinePos[0].Bunshi / GLOBAL.LinePos[0].Bunbo;
                         for (i = 1; i < 8; i = i + 1) {
                             GLOBAL.LinePos[i].Pos = GLOBAL.LinePos[i - 1].Pos + GLOBAL.BarDistance * GLOBAL.LinePos[i].Bunshi / GLOBAL.LinePos[i].Bunbo;
@@ -339,13 +340,13 @@ namespace GuitarationCreator {
                                                 passData[j][k] = (tmpchara[0] - '0') * 36;
                                             }
                                             else {
-                                                passData[j][k] = (tmpchara[0] - 'A') * 36;
+                                                passData[j][k] = (tmpchara[0] - 'A' + 10) * 36;
                                             }
                                             if (tmpchara[1] <= '9' && tmpchara[1] >= '0') {
                                                 passData[j][k] += tmpchara[1] - '0';
                                             }
                                             else {
-                                                passData[j][k] += tmpchara[1] - 'A';
+                                                passData[j][k] += tmpchara[1] - 'A' + 10;
                                             }
                                         }
                                     }
@@ -366,12 +367,12 @@ namespace GuitarationCreator {
 
                         int makeBarNum = 0;
                         for (i = 0; i < tmpb; i++) {
-                            for (j = 0; j < 8; j++) {
+                            for (j = 0; j < 9; j++) {
                                 if (passData[j][i] == 1) {
                                     makeBarNum++;
                                     break;
                                 }
-                                else if (j == 7 && passData[9][i] != 0) {
+                                else if (j == 8 && passData[9][i] != 0) {
                                     makeBarNum++;
                                 }
                             }
@@ -525,6 +526,7 @@ namespace GuitarationCreator {
                         for (j = 0; j < GLOBAL.noteNum1Bar[i]; j++) {
                             int xypos = GLOBAL.noteInfo[i][j].pos * GLOBAL.BarDistance / 192 + initialPos;
                             int longLen = GLOBAL.noteInfo[i][j].LongLength;
+                            GLOBAL.noteInfo[i][j].bpmIndex = -1;
                             GLOBAL.noteInfo[i][j].rIndex = -1;
                             GLOBAL.noteInfo[i][j].gIndex = -1;
                             GLOBAL.noteInfo[i][j].bIndex = -1;
@@ -663,11 +665,12 @@ namespace GuitarationCreator {
                             }
                             if (GLOBAL.MaxnoteRectIndex > GLOBAL.MaxnoteRectIndex / 10000 * 10000 + 9900 && cepSR == GLOBAL.MaxnoteRectIndex / 10000) {
                                 cepSR++;
-                                Array.Resize(ref GLOBAL.note, (GLOBAL.MaxnoteRectIndex / 10000 + 1) * 10000);
+                                Array.Resize(ref GLOBAL.note, (GLOBAL.MaxnoteRectIndex / 10000 + 2) * 10000);
                             }
                         }
                     }
 
+                    GLOBAL.FileName = "";
                     GLOBAL.MustSave = 1;
                     ChangeTitle();
                 }
