@@ -105,7 +105,7 @@ namespace GuitarationCreator
 
         private void savefile(string file)
         {
-            int CopyA = 0;
+            int correctFlag = 0;
             string CopyStr = "";
 
             Encoding shiftJis = Encoding.GetEncoding("Shift_JIS");
@@ -240,7 +240,7 @@ namespace GuitarationCreator
 
                     if (Check == 1) //削除するのだったら
                     {
-                        CopyA = 1;
+                        correctFlag = 1;
                         GLOBAL.noteNum1Bar[i]--;
                     }
                     else
@@ -263,7 +263,7 @@ namespace GuitarationCreator
 
             GLOBAL.FileName = @file;
 
-            if (CopyA == 1)
+            if (correctFlag == 1)
             {
                 System.Windows.MessageBox.Show("修正のあったファイルが保存されました。\r\n作業を続ける場合は'必ず'今保存したファイルを開き直してください。");
             }

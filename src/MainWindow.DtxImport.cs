@@ -101,7 +101,7 @@ namespace GuitarationCreator {
                     GLOBAL.MaxnoteRectIndex = 0;
 
                     String line = "";
-                    int ScrollLine = 0;
+                    int noteIndex = 0;
                     String ch = "";
                     String[][] Measure = new String[496][];
                     double[] sizeMeasure = new double[496];
@@ -254,25 +254,25 @@ namespace GuitarationCreator {
                             }
                         }
                         for (i = 0; i < 8; i++) {
-                            String strnub;
+                            String lineNumStr;
                             if (i < 10) {
-                                strnub = "00";
-                                strnub = strnub.Insert(2, i.ToString());
+                                lineNumStr = "00";
+                                lineNumStr = lineNumStr.Insert(2, i.ToString());
                             }
                             else if (i < 100) {
-                                strnub = "0";
-                                strnub = strnub.Insert(1, i.ToString());
+                                lineNumStr = "0";
+                                lineNumStr = lineNumStr.Insert(1, i.ToString());
                             }
                             else {
-                                strnub = i.ToString();
+                                lineNumStr = i.ToString();
                             }
 
                             
                             if (i == 0) {
-                                GLOBAL.LineLabel[i] = DrawText(100, GLOBAL.LinePos[0].Pos / 2 - 40, strnub, 60, 0.05, Brushes.White, 1);
+                                GLOBAL.LineLabel[i] = DrawText(100, GLOBAL.LinePos[0].Pos / 2 - 40, lineNumStr, 60, 0.05, Brushes.White, 1);
                             }
                             else {
-                                GLOBAL.LineLabel[i] = DrawText(100, GLOBAL.LinePos[i - 1].Pos + (GLOBAL.LinePos[i].Pos - GLOBAL.LinePos[i - 1].Pos) / 2 - 40, strnub, 60, 0.05, Brushes.White, 1);
+                                GLOBAL.LineLabel[i] = DrawText(100, GLOBAL.LinePos[i - 1].Pos + (GLOBAL.LinePos[i].Pos - GLOBAL.LinePos[i - 1].Pos) / 2 - 40, lineNumStr, 60, 0.05, Brushes.White, 1);
                             }
                             GLOBAL.Bar[i] = DrawLine(0, GLOBAL.LinePos[i].Pos, 300, GLOBAL.LinePos[i].Pos, 2, 2);
                         }
@@ -365,77 +365,77 @@ namespace GuitarationCreator {
 
                         GLOBAL.noteInfo[tmpLine] = new MainWindow.NOTEINFO[16];
 
-                        int makeBarNum = 0;
+                        int noteNum = 0;
                         for (i = 0; i < tmpb; i++) {
                             for (j = 0; j < 9; j++) {
                                 if (passData[j][i] == 1) {
-                                    makeBarNum++;
+                                    noteNum++;
                                     break;
                                 }
                                 else if (j == 8 && passData[9][i] != 0) {
-                                    makeBarNum++;
+                                    noteNum++;
                                 }
                             }
                         }
-                        GLOBAL.noteNum1Bar[tmpLine] = makeBarNum;
+                        GLOBAL.noteNum1Bar[tmpLine] = noteNum;
 
                         if (GLOBAL.noteNum1Bar[tmpLine] > 16 && GLOBAL.noteNum1Bar[tmpLine] > 0) {
                             Array.Resize(ref GLOBAL.noteInfo[tmpLine], (GLOBAL.noteNum1Bar[tmpLine] / 16 + 1) * 16);
                         }
 
-                        ScrollLine = 0;
+                        noteIndex = 0;
                         for (i = 0; i < tmpb; i++) {
-                            GLOBAL.noteInfo[tmpLine][ScrollLine].note = 0;
-                            GLOBAL.noteInfo[tmpLine][ScrollLine].bpm = -1;
+                            GLOBAL.noteInfo[tmpLine][noteIndex].note = 0;
+                            GLOBAL.noteInfo[tmpLine][noteIndex].bpm = -1;
                             int flag = 0;
                             for (j = 0; j < 10; j++) {
                                 if (passData[j][i] != 0) {
                                     flag = 1;
-                                    GLOBAL.noteInfo[tmpLine][ScrollLine].pos = (int)(192 * sizeMeasure[tmpLine] * i / tmpb + 0.5);
-                                    GLOBAL.noteInfo[tmpLine][ScrollLine].LongLength = 0;
+                                    GLOBAL.noteInfo[tmpLine][noteIndex].pos = (int)(192 * sizeMeasure[tmpLine] * i / tmpb + 0.5);
+                                    GLOBAL.noteInfo[tmpLine][noteIndex].LongLength = 0;
                                     if (j == 0) {
-                                        GLOBAL.noteInfo[tmpLine][ScrollLine].note += THREASHOLD; //通常の0 ただしDrumsもあり。
+                                        GLOBAL.noteInfo[tmpLine][noteIndex].note += THREASHOLD; //通常の0 ただしDrumsもあり。
                                     }
                                     else if (j == 1) {
-                                        GLOBAL.noteInfo[tmpLine][ScrollLine].note += 8;
+                                        GLOBAL.noteInfo[tmpLine][noteIndex].note += 8;
                                     }
                                     else if (j == 2) {
-                                        GLOBAL.noteInfo[tmpLine][ScrollLine].note += 4;
+                                        GLOBAL.noteInfo[tmpLine][noteIndex].note += 4;
                                     }
                                     else if (j == 3) {
-                                        GLOBAL.noteInfo[tmpLine][ScrollLine].note += 12;
+                                        GLOBAL.noteInfo[tmpLine][noteIndex].note += 12;
                                     }
                                     else if (j == 4) {
-                                        GLOBAL.noteInfo[tmpLine][ScrollLine].note += 2;
+                                        GLOBAL.noteInfo[tmpLine][noteIndex].note += 2;
                                     }
                                     else if (j == 5) {
-                                        GLOBAL.noteInfo[tmpLine][ScrollLine].note += 10;
+                                        GLOBAL.noteInfo[tmpLine][noteIndex].note += 10;
                                     }
                                     else if (j == 6) {
-                                        GLOBAL.noteInfo[tmpLine][ScrollLine].note += 6;
+                                        GLOBAL.noteInfo[tmpLine][noteIndex].note += 6;
                                     }
                                     else if (j == 7) {
-                                        GLOBAL.noteInfo[tmpLine][ScrollLine].note += 14;
+                                        GLOBAL.noteInfo[tmpLine][noteIndex].note += 14;
                                     }
                                     else if (j == 8) {
-                                        GLOBAL.noteInfo[tmpLine][ScrollLine].note += 128;
+                                        GLOBAL.noteInfo[tmpLine][noteIndex].note += 128;
                                     }
                                     else if (j == 9) {
-                                        GLOBAL.noteInfo[tmpLine][ScrollLine].note += 1;
-                                        GLOBAL.noteInfo[tmpLine][ScrollLine].bpm = listBpm[passData[j][i]];
+                                        GLOBAL.noteInfo[tmpLine][noteIndex].note += 1;
+                                        GLOBAL.noteInfo[tmpLine][noteIndex].bpm = listBpm[passData[j][i]];
                                     }
                                 }
                             }
                             if (flag == 1) {
-                                if (GLOBAL.noteInfo[tmpLine][ScrollLine].pos != 0) {
-                                    GLOBAL.NotePosCep[tmpLine].cep3 = gcd(GLOBAL.NotePosCep[tmpLine].cep3, GLOBAL.noteInfo[tmpLine][ScrollLine].pos);
-                                    GLOBAL.NotePosCep[tmpLine].cep2 = gcd(GLOBAL.NotePosCep[tmpLine].cep2, GLOBAL.noteInfo[tmpLine][ScrollLine].pos);
+                                if (GLOBAL.noteInfo[tmpLine][noteIndex].pos != 0) {
+                                    GLOBAL.NotePosCep[tmpLine].cep3 = gcd(GLOBAL.NotePosCep[tmpLine].cep3, GLOBAL.noteInfo[tmpLine][noteIndex].pos);
+                                    GLOBAL.NotePosCep[tmpLine].cep2 = gcd(GLOBAL.NotePosCep[tmpLine].cep2, GLOBAL.noteInfo[tmpLine][noteIndex].pos);
                                 }
 
-                                ScrollLine++;
+                                noteIndex++;
                             }
 
-                            if (GLOBAL.noteNum1Bar[tmpLine] == ScrollLine) {
+                            if (GLOBAL.noteNum1Bar[tmpLine] == noteIndex) {
                                 break;
                             }
                         }
@@ -490,30 +490,30 @@ namespace GuitarationCreator {
                         }
                     }
                     for (i = 0; i < GLOBAL.MaxLineNum; i++) {
-                        String strnub;
+                        String lineNumStr;
                         if (i < 10) {
-                            strnub = "00";
-                            strnub = strnub.Insert(2, i.ToString());
+                            lineNumStr = "00";
+                            lineNumStr = lineNumStr.Insert(2, i.ToString());
                         }
                         else if (i < 100) {
-                            strnub = "0";
-                            strnub = strnub.Insert(1, i.ToString());
+                            lineNumStr = "0";
+                            lineNumStr = lineNumStr.Insert(1, i.ToString());
                         }
                         else {
-                            strnub = i.ToString();
+                            lineNumStr = i.ToString();
                         }
                         
 
                         if (i == 0) {
-                            GLOBAL.LineLabel[i] = DrawText(100, GLOBAL.LinePos[0].Pos / 2 - 40, strnub, 60, 0.05, Brushes.White, 1);
+                            GLOBAL.LineLabel[i] = DrawText(100, GLOBAL.LinePos[0].Pos / 2 - 40, lineNumStr, 60, 0.05, Brushes.White, 1);
                         }
                         else {
-                            GLOBAL.LineLabel[i] = DrawText(100, GLOBAL.LinePos[i - 1].Pos + (GLOBAL.LinePos[i].Pos - GLOBAL.LinePos[i - 1].Pos) / 2 - 40, strnub, 60, 0.05, Brushes.White, 1);
+                            GLOBAL.LineLabel[i] = DrawText(100, GLOBAL.LinePos[i - 1].Pos + (GLOBAL.LinePos[i].Pos - GLOBAL.LinePos[i - 1].Pos) / 2 - 40, lineNumStr, 60, 0.05, Brushes.White, 1);
                         }
                         GLOBAL.Bar[i] = DrawLine(0, GLOBAL.LinePos[i].Pos, 300, GLOBAL.LinePos[i].Pos, 2, 2);
                     }
 
-                    int cepSR = 0;
+                    int loadNoteNum = 0;
                     int initialPos;
                     for (i = 0; i < GLOBAL.MaxLineNum; i++) {
                         if (i == 0) {
@@ -663,8 +663,8 @@ namespace GuitarationCreator {
                             if (GLOBAL.noteRectIndex > GLOBAL.MaxnoteRectIndex) {
                                 GLOBAL.MaxnoteRectIndex = GLOBAL.noteRectIndex;
                             }
-                            if (GLOBAL.MaxnoteRectIndex > GLOBAL.MaxnoteRectIndex / 10000 * 10000 + 9900 && cepSR == GLOBAL.MaxnoteRectIndex / 10000) {
-                                cepSR++;
+                            if (GLOBAL.MaxnoteRectIndex > GLOBAL.MaxnoteRectIndex / 10000 * 10000 + 9900 && loadNoteNum == GLOBAL.MaxnoteRectIndex / 10000) {
+                                loadNoteNum++;
                                 Array.Resize(ref GLOBAL.note, (GLOBAL.MaxnoteRectIndex / 10000 + 2) * 10000);
                             }
                         }

@@ -51,15 +51,15 @@ namespace GuitarationCreator
             /* ファイル選択 */
             if (isOverWrite == 1)
             {
-                OpenFileDialog inFileName = new OpenFileDialog();
-                inFileName.FileName = "";
-                inFileName.DefaultExt = ".gcf";
-                inFileName.Filter = "Guitaration Creator Files|*.gcf";
-                bool? ret = inFileName.ShowDialog();
+                OpenFileDialog dialog = new OpenFileDialog();
+                dialog.FileName = "";
+                dialog.DefaultExt = ".gcf";
+                dialog.Filter = "Guitaration Creator Files|*.gcf";
+                bool? ret = dialog.ShowDialog();
 
                 if (ret == true)
                 {
-                    string inFilePath = inFileName.FileName;
+                    string inFilePath = dialog.FileName;
 
                     /* 現在の編集データ消去 */
                     GLOBAL.FileName = inFilePath;
@@ -114,9 +114,9 @@ namespace GuitarationCreator
 
                     int loadBarPosNum = 0;
                     string readLine = "";
-                    int readLineCount2 = 0;
-                    int readLineCount3 = 0;
-                    int readLineCount4 = 0;
+                    int readSection = 0;
+                    int noteLine = 0;
+                    int noteIndex = 0;
                     /*Shift JISとして開く*/
                     StreamReader readFile = new StreamReader(inFilePath, System.Text.Encoding.GetEncoding("Shift_JIS"));
                     try
@@ -202,32 +202,32 @@ namespace GuitarationCreator
                             else if (readData[0].CompareTo("MaxLineNum") == 0)
                             {
                                 GLOBAL.MaxLineNum = int.Parse(readData[1]);
-                                readLineCount2 = 1;
+                                readSection = 1;
                             }
                             /* ラインごとのデータ */
-                            else if (readLineCount2 == 1)
+                            else if (readSection == 1)
                             {
                                 if (readLine == "")
                                 {
-                                    readLineCount2 = 2;
+                                    readSection = 2;
                                 }
                                 else
                                 {
-                                    string[] readData2 = readLine.Split(' ');
-                                    GLOBAL.LinePos[loadBarPosNum].Bunshi = int.Parse(readData2[0]);
-                                    GLOBAL.LinePos[loadBarPosNum].Bunbo = int.Parse(readData2[1]);
-                                    GLOBAL.LinePos[loadBarPosNum].Pos = int.Parse(readData2[2]);
-                                    GLOBAL.NotePosCep[loadBarPosNum].cep3 = int.Parse(readData2[3]);
-                                    GLOBAL.NotePosCep[loadBarPosNum].cep2 = int.Parse(readData2[4]);
+                                    string[] barData = readLine.Split(' ');
+                                    GLOBAL.LinePos[loadBarPosNum].Bunshi = int.Parse(barData[0]);
+                                    GLOBAL.LinePos[loadBarPosNum].Bunbo = int.Parse(barData[1]);
+                                    GLOBAL.LinePos[loadBarPosNum].Pos = int.Parse(barData[2]);
+                                    GLOBAL.NotePosCep[loadBarPosNum].cep3 = int.Parse(barData[3]);
+                                    GLOBAL.NotePosCep[loadBarPosNum].cep2 = int.Parse(barData[4]);
                                 }
                                 loadBarPosNum++;
                             }
                             /* ラインごとの音ぶんのデータ数 */
-                            else if (readLineCount2 == 2)
+                            else if (readSection == 2)
                             {
                                 if (readLine == "")
                                 {
-                                    readLineCount2 = 3;
+                                    readSection = 3;
                                     for (int sizeCount = 0; sizeCount < ((GLOBAL.MaxLineNum - 1) / 8 + 1) * 8; sizeCount++)
                                     {
                                         GLOBAL.noteInfo[sizeCount] = new NOTEINFO[16];
@@ -243,15 +243,15 @@ namespace GuitarationCreator
                                 }
                                 else
                                 {
-                                    string[] readData3 = readLine.Split(' ');
+                                    string[] noteNums = readLine.Split(' ');
                                     for (int nums = 0; nums < GLOBAL.MaxLineNum; nums++)
                                     {
-                                        GLOBAL.noteNum1Bar[nums] = int.Parse(readData3[nums]);
+                                        GLOBAL.noteNum1Bar[nums] = int.Parse(noteNums[nums]);
                                     }
                                 }
                             }
                             /* ほんまもんの音データ */
-                            else if (readLineCount2 == 3)
+                            else if (readSection == 3)
                             {
                                 if (readLine == "")
                                 {
@@ -259,19 +259,19 @@ namespace GuitarationCreator
                                 }
                                 else
                                 {
-                                    string[] readData4 = readLine.Split(' ');
-                                    while (GLOBAL.noteNum1Bar[readLineCount3] == 0)
+                                    string[] noteData = readLine.Split(' ');
+                                    while (GLOBAL.noteNum1Bar[noteLine] == 0)
                                     {
-                                        readLineCount3++;
+                                        noteLine++;
                                     }
-                                    GLOBAL.noteInfo[readLineCount3][readLineCount4].bpm = int.Parse(readData4[0]);
-                                    GLOBAL.noteInfo[readLineCount3][readLineCount4].note = int.Parse(readData4[1]);
-                                    GLOBAL.noteInfo[readLineCount3][readLineCount4].LongLength = int.Parse(readData4[2]);
-                                    GLOBAL.noteInfo[readLineCount3][readLineCount4].pos = int.Parse(readData4[3]);
-                                    readLineCount4 = (readLineCount4 + 1) % (GLOBAL.noteNum1Bar[readLineCount3]);
-                                    if(readLineCount4 == 0)
+                                    GLOBAL.noteInfo[noteLine][noteIndex].bpm = int.Parse(noteData[0]);
+                                    GLOBAL.noteInfo[noteLine][noteIndex].note = int.Parse(noteData[1]);
+                                    GLOBAL.noteInfo[noteLine][noteIndex].LongLength = int.Parse(noteData[2]);
+                                    GLOBAL.noteInfo[noteLine][noteIndex].pos = int.Parse(noteData[3]);
+                                    noteIndex = (noteIndex + 1) % (GLOBAL.noteNum1Bar[noteLine]);
+                                    if(noteIndex == 0)
                                     {
-                                        readLineCount3++;
+                                        noteLine++;
                                     }
                                 }
                             }

@@ -113,10 +113,10 @@ namespace GuitarationCreator
                 System.Windows.MessageBoxResult result;
                 string message = "編集中のデータがあります。\n内容を破棄してもよろしいでしょうか？";
                 string title = "確認";
-                System.Windows.MessageBoxButton bottun = System.Windows.MessageBoxButton.YesNoCancel;
+                System.Windows.MessageBoxButton button = System.Windows.MessageBoxButton.YesNoCancel;
                 MessageBoxImage image = MessageBoxImage.Exclamation;
 
-                result = System.Windows.MessageBox.Show(message, title, bottun, image);
+                result = System.Windows.MessageBox.Show(message, title, button, image);
 
                 switch (result)
                 {

@@ -30,7 +30,7 @@ namespace GuitarationCreator
 
             if (GLOBAL.MODE == 0)
             {
-                double longDouble;
+                double bpmValue;
 				int Bpm = -1;
                 n = (int)(X + 0.5) / 30;
 
@@ -63,9 +63,9 @@ namespace GuitarationCreator
                             {
                                 Window1 b = new Window1();
                                 b.ShowDialog();
-                                if (double.TryParse(b.textBox1.Text, out longDouble))
+                                if (double.TryParse(b.textBox1.Text, out bpmValue))
                                 {
-                                    Bpm = (int)(longDouble + 0.5);
+                                    Bpm = (int)(bpmValue + 0.5);
                                     if (Bpm <= 0)
                                     {
                                         MessageBox.Show("0以上の値を入力してください");
@@ -116,9 +116,9 @@ namespace GuitarationCreator
                     {
                         Window1 b = new Window1();
                         b.ShowDialog();
-                        if (double.TryParse(b.textBox1.Text, out longDouble))
+                        if (double.TryParse(b.textBox1.Text, out bpmValue))
                         {
-                            Bpm = (int)(longDouble + 0.5);
+                            Bpm = (int)(bpmValue + 0.5);
 							if (Bpm <= 0)
 							{
                                 MessageBox.Show("0以上の値を入力してください");

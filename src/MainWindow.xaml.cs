@@ -248,7 +248,7 @@ namespace GuitarationCreator {
 					mousechase.Visibility = Visibility.Visible;
 				}
 			}
-			int flag = 0;
+			int barPos = 0;
 			double height = canvas2.Height;
 			Point pos1 = e.GetPosition(canvas2);
 			if(pos1.Y > GLOBAL.LinePos[GLOBAL.MaxLineNum-1].Pos && GLOBAL.MaxLineNum < 496){ //canvas is expanded
@@ -274,18 +274,18 @@ namespace GuitarationCreator {
 					GLOBAL.MaxSmallBarNum[k] = GLOBAL.SmallBarNum[k];
 					for(int j=0;j<GLOBAL.SmallBarNum[k];j++){
 						if(k == 0){
-							flag = calc * (j+1);
+							barPos = calc * (j+1);
 							if((j+1) % (GLOBAL.SmallBarDis/4) == 0){
-								GLOBAL.SmallBar[k][j] = DrawLine(0,flag,300,flag,0.5,2);
+								GLOBAL.SmallBar[k][j] = DrawLine(0,barPos,300,barPos,0.5,2);
 							}else{
-								GLOBAL.SmallBar[k][j] = DrawLine(0,flag,300,flag,0.15,2);
+								GLOBAL.SmallBar[k][j] = DrawLine(0,barPos,300,barPos,0.15,2);
 							}
 						}else{
-							flag = GLOBAL.LinePos[k-1].Pos + GLOBAL.BarDistance/GLOBAL.SmallBarDis*(j+1);
+							barPos = GLOBAL.LinePos[k-1].Pos + GLOBAL.BarDistance/GLOBAL.SmallBarDis*(j+1);
 							if((j+1) % (GLOBAL.SmallBarDis/4) == 0){
-								GLOBAL.SmallBar[k][j] = DrawLine(0,flag,300,flag,0.5,2);
+								GLOBAL.SmallBar[k][j] = DrawLine(0,barPos,300,barPos,0.5,2);
 							}else{
-								GLOBAL.SmallBar[k][j] = DrawLine(0,flag,300,flag,0.15,2);
+								GLOBAL.SmallBar[k][j] = DrawLine(0,barPos,300,barPos,0.15,2);
 							}
 						}
 					}
@@ -429,7 +429,7 @@ namespace GuitarationCreator {
 			}else{
 				GLOBAL.SmallBarDis = THREASHOLD;
 			}
-			int bef_dif_height;
+			int barPos;
 			for(int i=0;i<GLOBAL.MaxLineNum;i++){
 				int bef_num = GLOBAL.SmallBarNum[i];
 				GLOBAL.SmallBarNum[i] = (int)((double)GLOBAL.LinePos[i].Bunshi/GLOBAL.LinePos[i].Bunbo*GLOBAL.SmallBarDis);
@@ -445,18 +445,18 @@ namespace GuitarationCreator {
 					if(j < GLOBAL.MaxSmallBarNum[i]){
 						GLOBAL.SmallBar[i][j].Visibility = Visibility.Visible;
 						if(i == 0){
-							bef_dif_height = GLOBAL.BarDistance/GLOBAL.SmallBarDis*(j+1);
-							GLOBAL.SmallBar[i][j].Y1 = bef_dif_height;
-							GLOBAL.SmallBar[i][j].Y2 = bef_dif_height;
+							barPos = GLOBAL.BarDistance/GLOBAL.SmallBarDis*(j+1);
+							GLOBAL.SmallBar[i][j].Y1 = barPos;
+							GLOBAL.SmallBar[i][j].Y2 = barPos;
 							if((j+1)%(GLOBAL.SmallBarDis/4) == 0){
 								GLOBAL.SmallBar[i][j].StrokeThickness = 0.5;
 							}else{
 								GLOBAL.SmallBar[i][j].StrokeThickness = 0.15;
 							}
 						}else{
-							bef_dif_height = GLOBAL.LinePos[i-1].Pos + GLOBAL.BarDistance/GLOBAL.SmallBarDis*(j+1);
-							GLOBAL.SmallBar[i][j].Y1 = bef_dif_height;
-							GLOBAL.SmallBar[i][j].Y2 = bef_dif_height;
+							barPos = GLOBAL.LinePos[i-1].Pos + GLOBAL.BarDistance/GLOBAL.SmallBarDis*(j+1);
+							GLOBAL.SmallBar[i][j].Y1 = barPos;
+							GLOBAL.SmallBar[i][j].Y2 = barPos;
 							if((j+1)%(GLOBAL.SmallBarDis/4) == 0){
 								GLOBAL.SmallBar[i][j].StrokeThickness = 0.5;
 							}else{
@@ -465,18 +465,18 @@ namespace GuitarationCreator {
 						}
 					}else{
 						if(i == 0){
-							bef_dif_height = GLOBAL.BarDistance/GLOBAL.SmallBarDis*(j+1);
+							barPos = GLOBAL.BarDistance/GLOBAL.SmallBarDis*(j+1);
 							if((j+1)%(GLOBAL.SmallBarDis/4) == 0){
-								GLOBAL.SmallBar[i][j] = DrawLine(0,bef_dif_height,300,bef_dif_height,0.5,2);
+								GLOBAL.SmallBar[i][j] = DrawLine(0,barPos,300,barPos,0.5,2);
 							}else{
-								GLOBAL.SmallBar[i][j] = DrawLine(0,bef_dif_height,300,bef_dif_height,0.15,2);
+								GLOBAL.SmallBar[i][j] = DrawLine(0,barPos,300,barPos,0.15,2);
 							}
 						}else{
-							bef_dif_height = GLOBAL.LinePos[i-1].Pos + GLOBAL.BarDistance/GLOBAL.SmallBarDis*(j+1);
+							barPos = GLOBAL.LinePos[i-1].Pos + GLOBAL.BarDistance/GLOBAL.SmallBarDis*(j+1);
 							if((j+1)%(GLOBAL.SmallBarDis/4) == 0){
-								GLOBAL.SmallBar[i][j] = DrawLine(0,bef_dif_height,300,bef_dif_height,0.5,2);
+								GLOBAL.SmallBar[i][j] = DrawLine(0,barPos,300,barPos,0.5,2);
 							}else{
-								GLOBAL.SmallBar[i][j] = DrawLine(0,bef_dif_height,300,bef_dif_height,0.15,2);
+								GLOBAL.SmallBar[i][j] = DrawLine(0,barPos,300,barPos,0.15,2);
 							}
 						}
 					}
