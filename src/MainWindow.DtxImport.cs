@@ -88,7 +88,7 @@ namespace GuitarationCreator {
                         GLOBAL.MaxSmallBarNum[i] = GLOBAL.SmallBarDis;
 
                         GLOBAL.noteNum1Bar[i] = 0;
-                        GLOBAL.NotePosCep[i].cep2 = THREASHOLD;
+                        GLOBAL.NotePosCep[i].cep2 = 64;
                         GLOBAL.NotePosCep[i].cep3 = 3;
 
                         Lv.Text = "";
@@ -307,7 +307,7 @@ namespace GuitarationCreator {
 
                         //ロング検索用の変数初期化
                         GLOBAL.NotePosCep[i].cep3 = 3; //long
-                        GLOBAL.NotePosCep[i].cep2 = THREASHOLD; //short
+                        GLOBAL.NotePosCep[i].cep2 = 64; //short
 
                     }
 
@@ -394,7 +394,7 @@ namespace GuitarationCreator {
                                     GLOBAL.noteInfo[tmpLine][noteIndex].pos = (int)(192 * sizeMeasure[tmpLine] * i / tmpb + 0.5);
                                     GLOBAL.noteInfo[tmpLine][noteIndex].LongLength = 0;
                                     if (j == 0) {
-                                        GLOBAL.noteInfo[tmpLine][noteIndex].note += THREASHOLD; //通常の0 ただしDrumsもあり。
+                                        GLOBAL.noteInfo[tmpLine][noteIndex].note += 64; //通常の0 ただしDrumsもあり。
                                     }
                                     else if (j == 1) {
                                         GLOBAL.noteInfo[tmpLine][noteIndex].note += 8;

@@ -100,7 +100,7 @@ namespace GuitarationCreator
 
                         GLOBAL.noteNum1Bar[lineCounter] = 0;
 
-                        GLOBAL.NotePosCep[lineCounter].cep2 = THREASHOLD;
+                        GLOBAL.NotePosCep[lineCounter].cep2 = 64;
                         GLOBAL.NotePosCep[lineCounter].cep3 = 3;
 
                     }

@@ -187,7 +187,7 @@ namespace GuitarationCreator
                 GLOBAL.noteNum1Bar[i] = 0;
 
                 //前回位置記憶変数にダミー値を記憶させる（初回削除時バグ対策）
-                GLOBAL.NotePosCep[i].cep2 = THREASHOLD;
+                GLOBAL.NotePosCep[i].cep2 = 64;
                 GLOBAL.NotePosCep[i].cep3 = 3;
             }
 

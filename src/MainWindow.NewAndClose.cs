@@ -164,7 +164,7 @@ namespace GuitarationCreator
                     GLOBAL.MaxSmallBarNum[i] = GLOBAL.SmallBarDis;
                     GLOBAL.noteNum1Bar[i] = 0;
 
-                    GLOBAL.NotePosCep[i].cep2 = THREASHOLD;
+                    GLOBAL.NotePosCep[i].cep2 = 64;
                     GLOBAL.NotePosCep[i].cep3 = 3;
                 }
 
@@ -197,7 +197,7 @@ namespace GuitarationCreator
                     GLOBAL.noteInfo[i] = new NOTEINFO[16];
                     GLOBAL.noteNum1Bar[i] = 0;
 
-                    GLOBAL.NotePosCep[i].cep2 = THREASHOLD;
+                    GLOBAL.NotePosCep[i].cep2 = 64;
                     GLOBAL.NotePosCep[i].cep3 = 3;
                 }
 

@@ -309,7 +309,7 @@ namespace GuitarationCreator {
 					GLOBAL.Bar[k] = DrawLine(0,canvas2.Height-GLOBAL.BarDistance*9+GLOBAL.BarDistance*(k-GLOBAL.MaxLineNum+1),300,canvas2.Height-GLOBAL.BarDistance*9+GLOBAL.BarDistance*(k-GLOBAL.MaxLineNum+1),2,2);
 					GLOBAL.noteInfo[k] = new NOTEINFO[16];
 					GLOBAL.noteNum1Bar[k] = 0;
-					GLOBAL.NotePosCep[k].cep2 = THREASHOLD;
+					GLOBAL.NotePosCep[k].cep2 = 64;
 					GLOBAL.NotePosCep[k].cep3 = 3;
 				}
 				GLOBAL.MaxLineNum += 8;
@@ -427,7 +427,7 @@ namespace GuitarationCreator {
 			}else if(s == 6){
 				GLOBAL.SmallBarDis = 48;
 			}else{
-				GLOBAL.SmallBarDis = THREASHOLD;
+				GLOBAL.SmallBarDis = 64;
 			}
 			int barPos;
 			for(int i=0;i<GLOBAL.MaxLineNum;i++){
