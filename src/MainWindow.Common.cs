@@ -377,7 +377,7 @@ namespace GuitarationCreator
         // クイックソート
         private static void QuickSort(NOTEINFO[] a, int first, int last)
         {
-            if ((last - first) < THREASHOLD)
+            if ((last - first) < THRESHOLD)
             {
                 InsertSort(a, first, last);
                 return;

@@ -446,11 +446,11 @@ namespace GuitarationCreator {
                     for (i = 0; i < GLOBAL.MaxLineNum; i++) {
                         GLOBAL.SmallBarNum[i] = (int)((double)GLOBAL.LinePos[i].Bunshi / (double)GLOBAL.LinePos[i].Bunbo * (double)GLOBAL.SmallBarDis);
                         GLOBAL.MaxSmallBarNum[i] = GLOBAL.SmallBarNum[i];
-                        if (GLOBAL.SmallBarNum[i] > THREASHOLD) {
+                        if (GLOBAL.SmallBarNum[i] > THRESHOLD) {
                             GLOBAL.SmallBar[i] = new System.Windows.Shapes.Line[GLOBAL.SmallBarNum[i]];
                         }
                         else {
-                            GLOBAL.SmallBar[i] = new System.Windows.Shapes.Line[THREASHOLD];
+                            GLOBAL.SmallBar[i] = new System.Windows.Shapes.Line[THRESHOLD];
                         }
                     }
                     double ydis2 = GLOBAL.BarDistance + GLOBAL.LinePos[GLOBAL.MaxLineNum - 1].Pos;

@@ -286,13 +286,13 @@ namespace GuitarationCreator
                     {
                         GLOBAL.SmallBarNum[ii] = (int)(((double)GLOBAL.LinePos[ii].Bunshi / (double)GLOBAL.LinePos[ii].Bunbo) * (double)GLOBAL.SmallBarDis);
                         GLOBAL.MaxSmallBarNum[ii] = GLOBAL.SmallBarNum[ii];
-                        if (GLOBAL.SmallBarNum[ii] > THREASHOLD)
+                        if (GLOBAL.SmallBarNum[ii] > THRESHOLD)
                         {
                             GLOBAL.SmallBar[ii] = new System.Windows.Shapes.Line[GLOBAL.SmallBarNum[ii]];
                         }
                         else
                         {
-                            GLOBAL.SmallBar[ii] = new System.Windows.Shapes.Line[THREASHOLD];
+                            GLOBAL.SmallBar[ii] = new System.Windows.Shapes.Line[THRESHOLD];
                         }
                     }
 

@@ -170,13 +170,13 @@ namespace GuitarationCreator
 
 
                 //小節線描画限界より多い場合は描画可能にし、少ない場合は限界値分配列を
-                if (GLOBAL.SmallBarNum[i] > THREASHOLD)
+                if (GLOBAL.SmallBarNum[i] > THRESHOLD)
                 {
                     GLOBAL.SmallBar[i] = new Line[GLOBAL.SmallBarNum[i]];
                 }
                 else
                 {
-                    GLOBAL.SmallBar[i] = new Line[THREASHOLD];
+                    GLOBAL.SmallBar[i] = new Line[THRESHOLD];
                 }
 
 

@@ -14,7 +14,7 @@ namespace GuitarationCreator
     /// </summary>
     public partial class MainWindow : Window
     {
-        const int THREASHOLD = 64;
+        const int THRESHOLD = 64;
 
         public MainWindow()
         {
@@ -186,13 +186,13 @@ namespace GuitarationCreator
                     GLOBAL.LinePos[i].Bunbo = 4;
                     GLOBAL.SmallBarNum[i] = (int)((double)GLOBAL.LinePos[i].Bunshi / (double)GLOBAL.LinePos[i].Bunbo * GLOBAL.SmallBarDis);
                     GLOBAL.MaxSmallBarNum[i] = GLOBAL.SmallBarNum[i];
-                    if (GLOBAL.SmallBarNum[i] > THREASHOLD)
+                    if (GLOBAL.SmallBarNum[i] > THRESHOLD)
                     {
                         GLOBAL.SmallBar[i] = new System.Windows.Shapes.Line[GLOBAL.SmallBarNum[i]];
                     }
                     else
                     {
-                        GLOBAL.SmallBar[i] = new System.Windows.Shapes.Line[THREASHOLD];
+                        GLOBAL.SmallBar[i] = new System.Windows.Shapes.Line[THRESHOLD];
                     }
                     GLOBAL.noteInfo[i] = new NOTEINFO[16];
                     GLOBAL.noteNum1Bar[i] = 0;
