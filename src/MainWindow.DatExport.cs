@@ -355,7 +355,7 @@ namespace GuitarationCreator
 
                                 if (GLOBAL.noteInfo[j][k].LongLength != 0)
                                 {
-                                    hold = (int)GLOBAL.noteInfo[j][k].LongLength;
+                                    hold = GLOBAL.noteInfo[j][k].LongLength;
 
 
                                     outBuff += "[" + buff1 + "!]";

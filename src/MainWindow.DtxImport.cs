@@ -232,7 +232,7 @@ namespace GuitarationCreator {
 
                         //小節線
                         for (i = 0; i < 8; i++) {
-                            for (j = 0; j < (int)((double)GLOBAL.LinePos[i].Bunshi / (double)GLOBAL.LinePos[i].Bunbo * (double)GLOBAL.SmallBarDis); j++) {
+                            for (j = 0; j < (int)((double)GLOBAL.LinePos[i].Bunshi / GLOBAL.LinePos[i].Bunbo * GLOBAL.SmallBarDis); j++) {
                                 if (i == 0) {
                                     int tmpint = GLOBAL.BarDistance / GLOBAL.SmallBarDis * (j + 1);
                                     if ((j + 1) % (GLOBAL.SmallBarDis / 4) == 0) {
@@ -444,7 +444,7 @@ namespace GuitarationCreator {
 
                     //画面表示
                     for (i = 0; i < GLOBAL.MaxLineNum; i++) {
-                        GLOBAL.SmallBarNum[i] = (int)((double)GLOBAL.LinePos[i].Bunshi / (double)GLOBAL.LinePos[i].Bunbo * (double)GLOBAL.SmallBarDis);
+                        GLOBAL.SmallBarNum[i] = (int)((double)GLOBAL.LinePos[i].Bunshi / GLOBAL.LinePos[i].Bunbo * GLOBAL.SmallBarDis);
                         GLOBAL.MaxSmallBarNum[i] = GLOBAL.SmallBarNum[i];
                         if (GLOBAL.SmallBarNum[i] > THRESHOLD) {
                             GLOBAL.SmallBar[i] = new System.Windows.Shapes.Line[GLOBAL.SmallBarNum[i]];
@@ -468,7 +468,7 @@ namespace GuitarationCreator {
 
                     //小節線
                     for (i = 0; i < GLOBAL.MaxLineNum; i++) {
-                        for (j = 0; j < (int)((double)GLOBAL.LinePos[i].Bunshi / (double)GLOBAL.LinePos[i].Bunbo * (double)GLOBAL.SmallBarDis); j++) {
+                        for (j = 0; j < (int)((double)GLOBAL.LinePos[i].Bunshi / GLOBAL.LinePos[i].Bunbo * GLOBAL.SmallBarDis); j++) {
                             if (i == 0) {
                                 int tmpint = GLOBAL.BarDistance / GLOBAL.SmallBarDis * (j + 1);
                                 if ((j + 1) % (GLOBAL.SmallBarDis / 4) == 0) {

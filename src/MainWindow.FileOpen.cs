@@ -284,7 +284,7 @@ namespace GuitarationCreator
                     }
                     for (int ii = 0; ii < GLOBAL.MaxLineNum; ii++)
                     {
-                        GLOBAL.SmallBarNum[ii] = (int)(((double)GLOBAL.LinePos[ii].Bunshi / (double)GLOBAL.LinePos[ii].Bunbo) * (double)GLOBAL.SmallBarDis);
+                        GLOBAL.SmallBarNum[ii] = (int)(((double)GLOBAL.LinePos[ii].Bunshi / GLOBAL.LinePos[ii].Bunbo) * GLOBAL.SmallBarDis);
                         GLOBAL.MaxSmallBarNum[ii] = GLOBAL.SmallBarNum[ii];
                         if (GLOBAL.SmallBarNum[ii] > THRESHOLD)
                         {
@@ -316,7 +316,7 @@ namespace GuitarationCreator
                     for (int lineCounter = 0; lineCounter < GLOBAL.MaxLineNum; lineCounter++)
                     {
 
-                        for (int smallCounter = 0; smallCounter < (int)(((double)GLOBAL.LinePos[lineCounter].Bunshi / (double)GLOBAL.LinePos[lineCounter].Bunbo) * GLOBAL.SmallBarDis); smallCounter++)
+                        for (int smallCounter = 0; smallCounter < (int)(((double)GLOBAL.LinePos[lineCounter].Bunshi / GLOBAL.LinePos[lineCounter].Bunbo) * GLOBAL.SmallBarDis); smallCounter++)
                         {
                             int position = 0;
                             if (lineCounter == 0)
@@ -431,7 +431,7 @@ namespace GuitarationCreator
                                 GLOBAL.note[GLOBAL.noteRectIndex].ContextMenu = GLOBAL.menuListBox;           /* 右クリックメニューを追加 */
                                 if (longLength > 0)
                                 {
-                                    GLOBAL.note[GLOBAL.noteRectIndex].Height = (double)(longLength * GLOBAL.BarDistance / 192);
+                                    GLOBAL.note[GLOBAL.noteRectIndex].Height = longLength * GLOBAL.BarDistance / 192;
                                 }
                                 GLOBAL.noteRectIndex++;                                                       /* ノート用の四角配列をシフト */
                             }
@@ -448,7 +448,7 @@ namespace GuitarationCreator
                                 GLOBAL.note[GLOBAL.noteRectIndex].ContextMenu = GLOBAL.menuListBox;           /* 右クリックメニューを追加 */
                                 if (longLength > 0)
                                 {
-                                    GLOBAL.note[GLOBAL.noteRectIndex].Height = (double)(longLength * GLOBAL.BarDistance / 192);
+                                    GLOBAL.note[GLOBAL.noteRectIndex].Height = longLength * GLOBAL.BarDistance / 192;
                                 }
                                 GLOBAL.noteRectIndex++;                                                       /* ノート用の四角配列をシフト */
                             }
@@ -465,7 +465,7 @@ namespace GuitarationCreator
                                 GLOBAL.note[GLOBAL.noteRectIndex].ContextMenu = GLOBAL.menuListBox;           /* 右クリックメニューを追加 */
                                 if (longLength > 0)
                                 {
-                                    GLOBAL.note[GLOBAL.noteRectIndex].Height = (double)(longLength * GLOBAL.BarDistance / 192);
+                                    GLOBAL.note[GLOBAL.noteRectIndex].Height = longLength * GLOBAL.BarDistance / 192;
                                 }
                                 GLOBAL.noteRectIndex++;                                                       /* ノート用の四角配列をシフト */
                             }
@@ -482,7 +482,7 @@ namespace GuitarationCreator
                                 GLOBAL.note[GLOBAL.noteRectIndex].ContextMenu = GLOBAL.menuListBox;           /* 右クリックメニューを追加 */
                                 if (longLength > 0)
                                 {
-                                    GLOBAL.note[GLOBAL.noteRectIndex].Height = (double)(longLength * GLOBAL.BarDistance / 192);
+                                    GLOBAL.note[GLOBAL.noteRectIndex].Height = longLength * GLOBAL.BarDistance / 192;
                                 }
                                 GLOBAL.noteRectIndex++;                                                       /* ノート用の四角配列をシフト */
                             }
@@ -499,7 +499,7 @@ namespace GuitarationCreator
                                 GLOBAL.note[GLOBAL.noteRectIndex].ContextMenu = GLOBAL.menuListBox;           /* 右クリックメニューを追加 */
                                 if (longLength > 0)
                                 {
-                                    GLOBAL.note[GLOBAL.noteRectIndex].Height = (double)(longLength * GLOBAL.BarDistance / 192);
+                                    GLOBAL.note[GLOBAL.noteRectIndex].Height = longLength * GLOBAL.BarDistance / 192;
                                 }
                                 GLOBAL.noteRectIndex++;                                                       /* ノート用の四角配列をシフト */
                             }
@@ -516,7 +516,7 @@ namespace GuitarationCreator
                                 GLOBAL.note[GLOBAL.noteRectIndex].ContextMenu = GLOBAL.menuListBox;           /* 右クリックメニューを追加 */
                                 if (longLength > 0)
                                 {
-                                    GLOBAL.note[GLOBAL.noteRectIndex].Height = (double)(longLength * GLOBAL.BarDistance / 192);
+                                    GLOBAL.note[GLOBAL.noteRectIndex].Height = longLength * GLOBAL.BarDistance / 192;
                                 }
                                 GLOBAL.noteRectIndex++;                                                       /* ノート用の四角配列をシフト */
                             }

@@ -165,7 +165,7 @@ namespace GuitarationCreator
 
 
                 //分子分母から小節線の数を決める - 初期値4 4
-                GLOBAL.SmallBarNum[i] = ((int)(((double)GLOBAL.LinePos[i].Bunshi / (double)GLOBAL.LinePos[i].Bunbo) * GLOBAL.SmallBarDis));
+                GLOBAL.SmallBarNum[i] = ((int)(((double)GLOBAL.LinePos[i].Bunshi / GLOBAL.LinePos[i].Bunbo) * GLOBAL.SmallBarDis));
                 GLOBAL.MaxSmallBarNum[i] = GLOBAL.SmallBarNum[i];
 
 
@@ -235,7 +235,7 @@ namespace GuitarationCreator
             //i:ライン数 j:現在描画している小節線
             for (i = 0; i < 8; i++)
             {
-                for (j = 0; j < (int)(((double)GLOBAL.LinePos[i].Bunshi / (double)GLOBAL.LinePos[i].Bunbo) * GLOBAL.SmallBarDis); j++)
+                for (j = 0; j < (int)(((double)GLOBAL.LinePos[i].Bunshi / GLOBAL.LinePos[i].Bunbo) * GLOBAL.SmallBarDis); j++)
                 {
                     if (i == 0)
                     {

@@ -184,7 +184,7 @@ namespace GuitarationCreator
                 {
                     GLOBAL.LinePos[i].Bunshi = 4;
                     GLOBAL.LinePos[i].Bunbo = 4;
-                    GLOBAL.SmallBarNum[i] = (int)((double)GLOBAL.LinePos[i].Bunshi / (double)GLOBAL.LinePos[i].Bunbo * GLOBAL.SmallBarDis);
+                    GLOBAL.SmallBarNum[i] = (int)((double)GLOBAL.LinePos[i].Bunshi / GLOBAL.LinePos[i].Bunbo * GLOBAL.SmallBarDis);
                     GLOBAL.MaxSmallBarNum[i] = GLOBAL.SmallBarNum[i];
                     if (GLOBAL.SmallBarNum[i] > THRESHOLD)
                     {
@@ -231,11 +231,11 @@ namespace GuitarationCreator
                 int y;
                 for (int i = 0; i < 8; i++)
                 {
-                    for (int j = 0; j < (int)((double)GLOBAL.LinePos[i].Bunshi / (double)GLOBAL.LinePos[i].Bunbo * GLOBAL.SmallBarDis); j++)
+                    for (int j = 0; j < (int)((double)GLOBAL.LinePos[i].Bunshi / GLOBAL.LinePos[i].Bunbo * GLOBAL.SmallBarDis); j++)
                     {
                         if (i == 0)
                         {
-                            y = (int)GLOBAL.BarDistance / GLOBAL.SmallBarDis * (j + 1);
+                            y = GLOBAL.BarDistance / GLOBAL.SmallBarDis * (j + 1);
                             if ((j + 1) % (GLOBAL.SmallBarDis / 4) == 0)
                             {
                                 GLOBAL.SmallBar[i][j] = DrawLine(0, y, 300, y, 0.5, 2);
@@ -247,7 +247,7 @@ namespace GuitarationCreator
                         }
                         else
                         {
-                            y = (int)GLOBAL.LinePos[i - 1].Pos + (int)GLOBAL.BarDistance / GLOBAL.SmallBarDis * (j + 1);
+                            y = GLOBAL.LinePos[i - 1].Pos + GLOBAL.BarDistance / GLOBAL.SmallBarDis * (j + 1);
                             if ((j + 1) % (GLOBAL.SmallBarDis / 4) == 0)
                             {
                                 GLOBAL.SmallBar[i][j] = DrawLine(0, y, 300, y, 0.5, 2);

@@ -41,11 +41,11 @@ namespace GuitarationCreator
 
                 if (GLOBAL.MouseNowLine == 0)
                 {
-                    i = (int)((Y * 192) / (double)GLOBAL.BarDistance + 0.5);
+                    i = (int)((Y * 192) / GLOBAL.BarDistance + 0.5);
                 }
                 else
                 {
-                    i = (int)(((Y - GLOBAL.LinePos[GLOBAL.MouseNowLine - 1].Pos) * 192) / (double)GLOBAL.BarDistance + 0.5);
+                    i = (int)(((Y - GLOBAL.LinePos[GLOBAL.MouseNowLine - 1].Pos) * 192) / GLOBAL.BarDistance + 0.5);
                 }
 
                 for (k = 0; k < GLOBAL.noteNum1Bar[GLOBAL.MouseNowLine]; ++k)
@@ -369,11 +369,11 @@ namespace GuitarationCreator
 
                 if (GLOBAL.MouseNowLine == 0)
                 {
-                    ret = (int)((Y * 192) / (double)GLOBAL.BarDistance + 0.5);
+                    ret = (int)((Y * 192) / GLOBAL.BarDistance + 0.5);
                 }
                 else
                 {
-                    ret = (int)(((Y - GLOBAL.LinePos[GLOBAL.MouseNowLine - 1].Pos) * 192) / (double)GLOBAL.BarDistance + 0.5);
+                    ret = (int)(((Y - GLOBAL.LinePos[GLOBAL.MouseNowLine - 1].Pos) * 192) / GLOBAL.BarDistance + 0.5);
                 }
                 for (i = 0; i < GLOBAL.noteNum1Bar[GLOBAL.MouseNowLine]; ++i)
                 {

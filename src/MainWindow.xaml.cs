@@ -147,7 +147,7 @@ namespace GuitarationCreator {
 					if(GLOBAL.tateRect[j] != null) GLOBAL.tateRect[j].Height += bef_dif_height;
 				}
 				for(int j=i;j<GLOBAL.MaxLineNum;j++){
-					GLOBAL.LinePos[j].Pos = (int)(GLOBAL.LinePos[j].Pos + bef_dif_height);
+					GLOBAL.LinePos[j].Pos = GLOBAL.LinePos[j].Pos + bef_dif_height;
 					if(GLOBAL.LineLabel[j] != null){
 						if(j == 0) Canvas.SetTop(GLOBAL.LineLabel[j],GLOBAL.LinePos[0].Pos/2 - 40);
 						else Canvas.SetTop(GLOBAL.LineLabel[j],GLOBAL.LinePos[j-1].Pos + (GLOBAL.LinePos[j].Pos - GLOBAL.LinePos[j-1].Pos)/2 - 40);
@@ -268,7 +268,7 @@ namespace GuitarationCreator {
 				for(int k=GLOBAL.MaxLineNum;k<8+GLOBAL.MaxLineNum;k++){
 					GLOBAL.LinePos[k].Pos = GLOBAL.LinePos[k-1].Pos + GLOBAL.BarDistance*GLOBAL.LinePos[k].Bunshi/GLOBAL.LinePos[k].Bunbo;
 				}
-				int calc = (int)(GLOBAL.BarDistance / GLOBAL.SmallBarDis);
+				int calc = GLOBAL.BarDistance / GLOBAL.SmallBarDis;
 				for(int k=GLOBAL.MaxLineNum;k<8+GLOBAL.MaxLineNum;k++){
 					GLOBAL.SmallBarNum[k] = (int)((double)GLOBAL.LinePos[k].Bunshi/GLOBAL.LinePos[k].Bunbo*GLOBAL.SmallBarDis);
 					GLOBAL.MaxSmallBarNum[k] = GLOBAL.SmallBarNum[k];
@@ -376,7 +376,7 @@ namespace GuitarationCreator {
 			GLOBAL.MustSave = 1;
 			ChangeTitle();
 			double before = GLOBAL.LineMultiRate;
-			GLOBAL.LineMultiRate = (double)comboBox2.SelectedIndex + 1.0;
+			GLOBAL.LineMultiRate = comboBox2.SelectedIndex + 1.0;
 			GLOBAL.BarDistance = GLOBAL.BAR_DISTANCE_FUND*(int)(GLOBAL.LineMultiRate+0.5);
 			double rate = GLOBAL.LineMultiRate/before;
 			if(canvas2 != null) canvas2.Height *= rate;
