@@ -14,7 +14,7 @@ namespace GuitarationCreator {
     /// <summary>
     /// MainWindow
     /// </summary>
-    public partial class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector {
+    public partial class MainWindow : Window {
 
         private void FileOpenDtxCommandExecuted(object sender, System.Windows.RoutedEventArgs e) {
             // ユーザに確認するメッセージの表示
