@@ -294,7 +294,7 @@ namespace GuitarationCreator {
                         return;
                     }
 
-                    GLOBAL.MaxLineNum = (tmpLine / 8 + 1) * 8;
+                    GLOBAL.MaxLineNum = (Math.Min(tmpLine, 495) / 8 + 1) * 8;
                     for (i = 0; i < GLOBAL.MaxLineNum; i = i + 1) {
                         GLOBAL.LinePos[i].Bunshi = (int)(sizeMeasure[i] * 192 + 0.9999); //分子は小数の場合ありうる
                         GLOBAL.LinePos[i].Bunbo = 192; //DTXは4分音符を192で表現する
@@ -312,7 +312,7 @@ namespace GuitarationCreator {
                     }
 
                     int[][] passData = new int[10][];
-                    for (tmpLine = 0; tmpLine <= GLOBAL.MaxLineNum; tmpLine++) {
+                    for (tmpLine = 0; tmpLine < GLOBAL.MaxLineNum; tmpLine++) {
                         //等分数の探索
                         tmpb = 1;
                         for (j = 0; j <= 9; j++) {
