@@ -197,7 +197,7 @@ namespace GuitarationCreator
             CopyStr = ""; //ここまで残り
             for (int i = 0; i < GLOBAL.MaxLineNum; i++)
             {
-                for (int j = 0; j < GLOBAL.noteNum1Bar[i]; j++)
+                for (int j = 0, noteNum = GLOBAL.noteNum1Bar[i]; j < noteNum; j++)
                 {
                     int SabaKomi = 0; //現在のノーツがLinePosにあるPosの頂点？だったら1
                     
