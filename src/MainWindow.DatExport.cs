@@ -730,7 +730,7 @@ namespace GuitarationCreator
                 Name = Name.Replace(@"/", "-");
                 Name = Name.Replace(@"*", "-");
                 Name = Name.Replace(@"?", "-");
-                Name = Name.Replace(@"\", "-");
+                Name = Name.Replace(@"""", "-");
                 Name = Name.Replace(@"<", "-");
                 Name = Name.Replace(@">", "-");
                 Name = Name.Replace(@"|", "-");
