@@ -68,7 +68,7 @@ namespace GuitarationCreator
 
                         for ( int smallCounter = 0; smallCounter < GLOBAL.SmallBarNum[lineCounter]; smallCounter++)
                         {
-                            GLOBAL.SmallBar[lineCounter][smallCounter].Visibility = Visibility.Hidden;
+                            canvas2.Children.Remove(GLOBAL.SmallBar[lineCounter][smallCounter]);
                         }
 
                         for (int noteCounter = 0; noteCounter < GLOBAL.noteNum1Bar[lineCounter]; noteCounter++)
@@ -93,8 +93,8 @@ namespace GuitarationCreator
                         GLOBAL.LinePos[lineCounter].Bunshi = 4;
                         GLOBAL.LinePos[lineCounter].Pos = 0;
 
-                        GLOBAL.Bar[lineCounter].Visibility = Visibility.Hidden;
-                        GLOBAL.LineLabel[lineCounter].Visibility = Visibility.Hidden;
+                        canvas2.Children.Remove(GLOBAL.Bar[lineCounter]);
+                        canvas2.Children.Remove(GLOBAL.LineLabel[lineCounter]);
                         GLOBAL.SmallBarNum[lineCounter] = GLOBAL.SmallBarDis;
                         GLOBAL.MaxSmallBarNum[lineCounter] = GLOBAL.SmallBarDis;
 
@@ -106,7 +106,7 @@ namespace GuitarationCreator
                     }
                     for(int noteRectCounter = 0; noteRectCounter < GLOBAL.noteRectIndex; noteRectCounter++)
                     {
-                        GLOBAL.note[noteRectCounter].Visibility = Visibility.Hidden;
+                        canvas2.Children.Remove(GLOBAL.note[noteRectCounter]);
                     }
                     GLOBAL.noteRectNum = 0;
                     GLOBAL.noteRectIndex = 0;
