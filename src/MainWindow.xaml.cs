@@ -433,7 +433,7 @@ namespace GuitarationCreator {
 			for(int i=0;i<GLOBAL.MaxLineNum;i++){
 				int bef_num = GLOBAL.SmallBarNum[i];
 				GLOBAL.SmallBarNum[i] = (int)((double)GLOBAL.LinePos[i].Bunshi/GLOBAL.LinePos[i].Bunbo*GLOBAL.SmallBarDis);
-				if(GLOBAL.SmallBarNum[i] > 0) {
+				if(GLOBAL.SmallBarNum[i] >= 0) {
 					for(int k=GLOBAL.SmallBarNum[i];k<bef_num;k++){
 						GLOBAL.SmallBar[i][k].Visibility = Visibility.Hidden;
 					}
