@@ -9,6 +9,7 @@ using System.Windows.Shapes;
 using System.IO;                //ファイル操作系
 using System.ComponentModel;    //ソート系
 using System.Net;               //ネット通信系
+using System.Threading.Tasks;
 using Microsoft.Win32;          //ファイルダイアログ
 
 namespace GuitarationCreator
@@ -113,7 +114,7 @@ namespace GuitarationCreator
 
 
         //キー・小節線
-        private void Window_Loaded(object sender, RoutedEventArgs e)
+        private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
             //小節線分割数初期値
             GLOBAL.SmallBarDis = 4;
@@ -324,7 +325,7 @@ namespace GuitarationCreator
             try
             {
                 WebRequest req = WebRequest.Create("http://downloads.example/srp/sim/creator/ver.txt");
-                WebResponse wr = req.GetResponse();
+                WebResponse wr = await Task.Run(() => req.GetResponse());
 
                 Stream stream = wr.GetResponseStream();
 
